@@ -21,6 +21,7 @@ namespace dradaria.agent.UpdateClient
             Console.CancelKeyPress += new ConsoleCancelEventHandler(delegate(object sender, ConsoleCancelEventArgs e)
             {
                 Console.WriteLine(" Ctr-C signal received. Stop agent maint and exit.");
+                e.Cancel = true;
                 if (!stopAgentMaintFlag)
                 {
                     stopAgentMaintFlag = true;
