@@ -131,7 +131,7 @@ namespace dradaria.agent.UpdateClient
                 if (Logger.IsInfoEnabled)
                 {
                     Logger.Info("Applied " + xmlFile + ": copied " + string.Join(", ", update.FileArray)
-                        + " to " + update.DestDirectory + ", restarted " + string.Join(", ", services));
+                        + " to " + update.DestDirectory + "; services: " + string.Join(", ", services));
                 }
             }
         }
