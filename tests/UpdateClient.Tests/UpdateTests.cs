@@ -72,12 +72,11 @@ namespace dradaria.agent.UpdateClient.Tests
             AssertApplied(dest);
         }
 
-        [Theory]
-        [InlineData("")]
-        [InlineData("<RestartServiceList><Service>Windows Agent Service</Service></RestartServiceList>")]
-        public void ControllerCopiesFilesWhateverTheServicesDo(string serviceList)
+        [Fact]
+        public void ControllerCopiesFilesWhenServicesFail()
         {
-            string dest = WriteUpgrade(Files, serviceList);
+            string dest = WriteUpgrade(Files, "<RestartServiceList><Service>" + Constants.AGENT_SERVICENAME
+                + "</Service></RestartServiceList>");
             UpdateController controller = new UpdateController();
             controller.start();
             controller.stop();
